@@ -76,7 +76,7 @@ public class SteamLobby : MonoBehaviour
     public void EnterJoinCodeOnClick()
     {
         var joinId = DecodeJoinCode(joinCodeInputField.text);
-        if (joinId.Length == 0)
+        if (joinCodeInputField.text.Length == 0)
         {
             Debug.Log("Please enter a join code from the host to join the session.");
             joinCodeWarningText.text = "Please enter a join code from the host to join the session.";

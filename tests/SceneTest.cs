@@ -9,7 +9,7 @@ using Xunit;
 
 public abstract class SceneTest
 {
-    protected readonly Game game;
+    protected Game game;
 
     protected SceneTest(bool switchCamerasViaPriority = false)
     {
@@ -19,6 +19,14 @@ public abstract class SceneTest
         PlayerInputs.movementInput = Vector2.zero;
         PlayerInputs.zoomInput = 0;
         game = new Game(switchCamerasViaPriority);
+    }
+
+    /// <summary>
+    /// A second copy of the program on this machine: a fresh scene, while lobbies stay.
+    /// </summary>
+    protected void StartAnotherCopy()
+    {
+        game = new Game(false);
     }
 
     protected void Run(params string[] lines)

@@ -24,9 +24,9 @@ public abstract class SceneTest
     /// <summary>
     /// A second copy of the program on this machine: a fresh scene, while lobbies stay.
     /// </summary>
-    protected void StartAnotherCopy()
+    protected void StartAnotherCopy(bool switchCamerasViaPriority = false)
     {
-        game = new Game(false);
+        game = new Game(switchCamerasViaPriority);
     }
 
     protected void Run(params string[] lines)

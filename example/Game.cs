@@ -194,7 +194,7 @@ public class Game
     /// </summary>
     public void Run(string line)
     {
-        string[] words = line.Trim().Split(' ');
+        string[] words = line.TrimStart().Split(' ');
         switch (words[0])
         {
             case "type":

@@ -220,7 +220,14 @@ public class Game
                 }
                 break;
             case "connect":
-                networkManager.OnServerAddPlayer(new NetworkConnectionToClient(_nextConnectionId++));
+                if (NetworkServer.active)
+                {
+                    networkManager.OnServerAddPlayer(new NetworkConnectionToClient(_nextConnectionId++));
+                }
+                else
+                {
+                    Console.WriteLine("(not hosting: no client can connect)");
+                }
                 break;
             case "invite":
                 SteamAPI.Post(new GameLobbyJoinRequested_t { m_steamIDLobby = new CSteamID(ulong.Parse(words[1])) });

@@ -14,11 +14,11 @@ namespace TMPro
     public class TMP_InputField : Behaviour
     {
         public string text { get; set; } = string.Empty;
-        public bool isFocused { get; private set; }
-
+        /// <summary>
+        /// Focus has no meaning here: there is no keyboard, and the host types into the field.
+        /// </summary>
         public void ActivateInputField()
         {
-            isFocused = true;
         }
     }
 }

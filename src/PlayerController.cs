@@ -102,7 +102,7 @@ public class PlayerController : MonoBehaviour
 
         if (!PlayerStateMachine.IsState(PlayerStateMachine.PlayerState.landing))
         {
-            characterController.Move(moveDirection * speed * Time.deltaTime);
+            characterController.Move(new Vector3(moveDirection.x * speed, moveDirection.y, moveDirection.z * speed) * Time.deltaTime);
         }
 
         AnimInputs.isGrounded = characterController.isGrounded;
@@ -181,7 +181,7 @@ public class PlayerController : MonoBehaviour
 
     void JumpFunction()
     {
-        fallVelocity += Mathf.Sqrt(jumpHeight * -1 * gravity);
+        fallVelocity += Mathf.Sqrt(jumpHeight * -2 * gravity);
         StartCoroutine("Jumping");
     }
 

@@ -47,11 +47,11 @@ public class PlayingTests : SceneTest
         Run("type codename Fox", "click host", "wait 0.1", "Jump");
         Assert.True(PlayerStateMachine.IsState(State.falling));
 
-        Run("wait 1", "Jump");
+        Run("wait 1.5", "Jump");
         Assert.True(PlayerStateMachine.IsState(State.jumping));
         Assert.Equal("Jump", AnimatorState);
-        Run("wait 0.2");
-        Assert.True(Player.position.y > 1);
+        Run("wait 0.3");
+        Assert.InRange(Player.position.y, 0.8f, 1f);
 
         Run("wait 0.5");
         Assert.Equal(0, Player.position.y);
@@ -68,7 +68,7 @@ public class PlayingTests : SceneTest
         Run("wait 0.1");
         Assert.True(AnimInputs.fallTime > fallTime);
 
-        Run("wait 0.2");
+        Run("wait 0.6");
         Assert.True(PlayerStateMachine.IsState(State.landing));
         Assert.Equal("HardLanding", AnimatorState);
         Run("wait 0.6");
@@ -93,12 +93,13 @@ public class PlayingTests : SceneTest
         Assert.Equal("HardLanding", AnimatorState);
         Run("wait 0.6");
 
+        game.LocalPlayer.GetComponent<PlayerController>().gravity = -60;
         Assert.Equal(State.landing, FallFrom(2));
         Assert.Equal("SoftLanding", AnimatorState);
         Run("wait 0.6");
         Assert.True(PlayerStateMachine.IsState(State.moveCycle));
 
-        game.LocalPlayer.GetComponent<PlayerController>().gravity = -60;
+        game.LocalPlayer.GetComponent<PlayerController>().gravity = -100;
         Assert.Equal(State.moveCycle, FallFrom(1.5f));
         Assert.True(AnimInputs.fallTime < 0.2f);
     }

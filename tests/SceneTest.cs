@@ -39,7 +39,7 @@ public abstract class SceneTest
 
     protected void Host()
     {
-        Run("type codename Fox", "click host", "wait 1");
+        Run("type codename Fox", "click host", "wait 1.5");
     }
 
     protected Transform Player => game.LocalPlayer.transform;

@@ -31,6 +31,11 @@ public class ChatUI : MonoBehaviour
         ChatBehaviour.OnMessageReceived += UpdateChatOutput;
     }
 
+    private void OnDestroy()
+    {
+        ChatBehaviour.OnMessageReceived -= UpdateChatOutput;
+    }
+
     private void OnEnable()
     {
         EventManager.StartListening(Events.OPEN_CHAT, OpenChat);
@@ -82,7 +87,7 @@ public class ChatUI : MonoBehaviour
         // Blank or whitespace-only input is left in the field and nothing is sent.
         if (string.IsNullOrWhiteSpace(input)) { return; }
 
-        if (_chatBehaviour == null) // this will be null in single player
+        if (_chatBehaviour == null && NetworkClient.localPlayer != null) // this will be null in single player
         {
             // Looked up once from the local player and cached for later sends.
             _chatBehaviour = NetworkClient.localPlayer.GetComponent<ChatBehaviour>();
@@ -107,7 +112,7 @@ public class ChatUI : MonoBehaviour
         // The id string is parsed back to a uint to find the sender among spawned objects and read
         // its codeName; for id "5", codeName Fox and text "\n[2]: hi" the appended text is
         // "\n[Fox]: \n[2]: hi".
-        string senderName = NetworkServer.spawned[Convert.ToUInt32(networkID)].GetComponent<Player>().codeName;
+        string senderName = NetworkClient.spawned[Convert.ToUInt32(networkID)].GetComponent<Player>().codeName;
         chatOutputText.text += "\n" + "[" + senderName + "]: " + message;
     }
 

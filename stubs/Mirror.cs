@@ -72,6 +72,8 @@ namespace Mirror
     {
         public static bool active { get; internal set; }
         public static NetworkIdentity localPlayer { get; internal set; }
+        /// <summary>In host mode the client sees the server's own spawned objects.</summary>
+        public static Dictionary<uint, NetworkIdentity> spawned => NetworkServer.spawned;
     }
 
     public static class NetworkServer

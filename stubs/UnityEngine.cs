@@ -61,6 +61,10 @@ namespace UnityEngine
                 {
                     behaviour.Call("OnDisable");
                 }
+                if (component is MonoBehaviour awokenBehaviour && awokenBehaviour.awoken)
+                {
+                    awokenBehaviour.Call("OnDestroy");
+                }
                 component.gameObject.components.Remove(component);
             }
             obj.destroyed = true;

@@ -39,6 +39,11 @@ public class ChatPauseTests : SceneTest
         Assert.Equal(300, FreeLook.m_XAxis.m_MaxSpeed);
         Assert.Equal(2, FreeLook.m_YAxis.m_MaxSpeed);
         Assert.True(FreeLook.GetComponent<CameraZoom>().enabled);
+
+        // A destroyed chat UI no longer takes messages.
+        Object.Destroy(PlayerLoop.scene.Find(gameObject => gameObject.name == "ChatUI"));
+        game.LocalPlayer.GetComponent<ChatBehaviour>().SendChatMessage("late");
+        Assert.Equal("\n[Fox]: \n[0]: hello\n[Fox]: \n[0]: bye", game.chatOutput.text);
     }
 
     [Fact]

@@ -104,7 +104,7 @@ public class SteamLobby : MonoBehaviour
             return;
         }
 
-        codeNameWarningText.text = string.Empty;
+        joinCodeWarningText.text = string.Empty;
 
         try
         {

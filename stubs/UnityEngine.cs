@@ -57,13 +57,13 @@ namespace UnityEngine
             }
             else if (obj is Component component)
             {
-                if (component is MonoBehaviour behaviour && behaviour.enabled && behaviour.awoken && component.gameObject.activeSelf)
+                if (component is MonoBehaviour behaviour && behaviour.awoken)
                 {
-                    behaviour.Call("OnDisable");
-                }
-                if (component is MonoBehaviour awokenBehaviour && awokenBehaviour.awoken)
-                {
-                    awokenBehaviour.Call("OnDestroy");
+                    if (behaviour.enabled && component.gameObject.activeSelf)
+                    {
+                        behaviour.Call("OnDisable");
+                    }
+                    behaviour.Call("OnDestroy");
                 }
                 component.gameObject.components.Remove(component);
             }

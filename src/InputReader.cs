@@ -37,17 +37,17 @@ public class InputReader : MonoBehaviour
 
     void AssignActionMapPlayer()
     {
-        _playerInput.SwitchCurrentActionMap("PlayerControls");
+        _playerInput.SwitchCurrentActionMap(PlayerInputs.ACTION_MAP_PLAYER);
     }
 
     void AssignActionMapChat()
     {
-        _playerInput.SwitchCurrentActionMap("ChatControls");
+        _playerInput.SwitchCurrentActionMap(PlayerInputs.ACTION_MAP_CHAT);
     }
 
     void AssignActionMapPauseMenu()
     {
-        _playerInput.SwitchCurrentActionMap("PauseMenuControls");
+        _playerInput.SwitchCurrentActionMap(PlayerInputs.ACTION_MAP_PAUSE_MENU);
     }
 
     //Player Controls
@@ -88,7 +88,7 @@ public class InputReader : MonoBehaviour
     {
         // Skips the event when chat is already the current map, so a second press does not reopen
         // it.
-        if (Triggered(value) && PlayerStateMachine.IsState(PlayerStateMachine.PlayerState.moveCycle) && !IsCurrentActionMap("ChatControls"))
+        if (Triggered(value) && PlayerStateMachine.IsState(PlayerStateMachine.PlayerState.moveCycle) && !IsCurrentActionMap(PlayerInputs.ACTION_MAP_CHAT))
         {
             EventManager.TriggerEvent(Events.OPEN_CHAT);
         }
@@ -107,7 +107,7 @@ public class InputReader : MonoBehaviour
 
     void OnCloseChat(InputValue value)
     {
-        if(Triggered(value) && IsCurrentActionMap("ChatControls"))
+        if(Triggered(value) && IsCurrentActionMap(PlayerInputs.ACTION_MAP_CHAT))
         {
             EventManager.TriggerEvent(Events.CLOSE_CHAT);
         }
@@ -115,7 +115,7 @@ public class InputReader : MonoBehaviour
 
     void OnSendMessage(InputValue value)
     {
-        if (Triggered(value) && IsCurrentActionMap("ChatControls"))
+        if (Triggered(value) && IsCurrentActionMap(PlayerInputs.ACTION_MAP_CHAT))
         {
             EventManager.TriggerEvent(Events.SEND_CHAT_MESSAGE);
         }

@@ -103,16 +103,14 @@ public class CameraController : MonoBehaviour
     void SwitchToCameraViaActivation(string cameraName)
     {
         bool cameraFound = false;
-        GameObject cameraObject;
 
         foreach (CinemachineCamera cam in cameras)
         {
             if (cam.cameraModeName == cameraName)
             {
                 cam.cameraObject.SetActive(true);
-                cameraObject = cam.cameraObject;
                 cameraFound = true;
-                ActiveCamera = cameraObject;
+                ActiveCamera = cam.cameraObject;
             }
             else
             {
@@ -133,16 +131,14 @@ public class CameraController : MonoBehaviour
     void SwitchToCameraViaPriority(string cameraName)
     {
         bool cameraFound = false;
-        GameObject cameraObject;
 
         foreach (CinemachineCamera cam in cameras)
         {
             if (!cameraFound && cam.cameraModeName == cameraName)
             {
                 SetCameraPriority(cam.cameraObject, ACTIVE_CAMERA_PRIORITY);
-                cameraObject = cam.cameraObject;
                 cameraFound = true;
-                ActiveCamera = cameraObject;
+                ActiveCamera = cam.cameraObject;
             }
             else
             {

@@ -23,7 +23,6 @@ public class MyNetworkManager : NetworkManager
         player.name = $"{playerPrefab.name} [connId={conn.connectionId}]";
         NetworkServer.AddPlayerForConnection(conn, player);
 
-        player.name = $"{playerPrefab.name} [connId={conn.connectionId}]";
         Debug.Log("New player added: " + player.name);
     }
 
